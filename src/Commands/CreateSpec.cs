@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Windows;
-using SoldeVan.Drawer;
 using SoldeVan.Extension;
 using SoldeVan.Model;
 using System;

@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Internal;
 using SoldeVan.AutocadManager;
 using SoldeVan.Model.Connections;
 using System;
