@@ -44,7 +44,7 @@ namespace SoldeVan.Commands
 		}
 
 		// Привязка к вводу текста в командную строку
-		[CommandMethod("SoldeVanCreateSpec")]
+		[CommandMethod("SoldeVanCheckerConnectionBlock")]
 		public void Command()
 		{
 			Document doc = ACApp.DocumentManager.MdiActiveDocument;

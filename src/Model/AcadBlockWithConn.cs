@@ -145,10 +145,13 @@ namespace SoldeVan.Model
 
         /// <summary>
         /// Builds, initializes and picks the connection nearest the point; a block with no
-        /// connections leaves MainConnection null.
+        /// connections leaves MainConnection null. An id that is not a block reference gives null.
         /// </summary>
         public static AcadBlockWithConn TryGetBlock(Transaction tr, ObjectId idBlockRef, Point3d point)
         {
+            if (!(tr.GetObject(idBlockRef, OpenMode.ForRead) is BlockReference))
+                return null;
+
             AcadBlockWithConn blockConnection = new AcadBlockWithConn(tr, idBlockRef);
 
             blockConnection.Init(tr);
@@ -160,6 +163,9 @@ namespace SoldeVan.Model
 
         public static AcadBlockWithConn TryGetBlock(Transaction tr, ObjectId idBlockRef, bool isInit = false)
         {
+            if (!(tr.GetObject(idBlockRef, OpenMode.ForRead) is BlockReference))
+                return null;
+
             AcadBlockWithConn acadBlockWithConn = new AcadBlockWithConn(tr, idBlockRef);
 
             if (isInit)

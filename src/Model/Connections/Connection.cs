@@ -136,7 +136,7 @@ namespace SoldeVan.Model.Connections
 
         /// <summary>
         /// Uses the perpendicular distance when the projection falls between the end points,
-        /// otherwise the distance to the closest point on the extended AutoCAD line.
+        /// otherwise the distance to the closest point of the segment.
         /// </summary>
         public static double GetDistanceToLine(Point3d source, ConnectionLine connectionLine)
         {
@@ -146,7 +146,7 @@ namespace SoldeVan.Model.Connections
 
             Point3d projectionPoint = source.ProjectPointOntoOnLine(start, end);
 
-            Point3d nearestPoint = connectionLine.AcadLine.GetClosestPointTo(source, extend: true);
+            Point3d nearestPoint = connectionLine.AcadLine.GetClosestPointTo(source, extend: false);
 
             if (projectionPoint.IsPointBetwen(start, end))
             {

@@ -129,8 +129,8 @@ namespace SoldeVan.Model.Connections
             var llll = circusClose.PreMultiplyBy(mnogo);
             var otherXlocVec = Vector3d.XAxis.TransformBy(llll);
             var curlixVec = Vector3d.XAxis.TransformBy(GetTotalTransform());
-            // The angle is unsigned, so the rotation always goes counterclockwise about Z.
-            var angleBetwen = curlixVec.GetAngleTo(otherXlocVec);
+            // The angle is taken counterclockwise about Z, so a clockwise turn is one past pi.
+            var angleBetwen = curlixVec.GetAngleTo(otherXlocVec, Vector3d.ZAxis);
             var rotatein = Matrix3d.Rotation(angleBetwen, Vector3d.ZAxis, GetPosition());
             return rotatein;
         }

@@ -36,13 +36,13 @@ namespace SoldeVan.Model.Connections
         }
         /// <summary>
         /// Rotates about this point so the X axes line up, then moves this point onto the other's
-        /// origin; the angle is unsigned, so the turn is always counterclockwise.
+        /// origin; the angle is taken counterclockwise about Z, so a clockwise turn is one past pi.
         /// </summary>
         private Matrix3d GetMatrix3D(Matrix3d otherMatrix3d)
         {
             var vector = Vector3d.XAxis.TransformBy(otherMatrix3d);
             var thisVector = Vector3d.XAxis.TransformBy(GetTotalTransform());
-            double angle = thisVector.GetAngleTo(vector);
+            double angle = thisVector.GetAngleTo(vector, Vector3d.ZAxis);
             var matrixRotIn = Matrix3d.Rotation(angle, Vector3d.ZAxis, GetPosition());
             var pointTrans = Point3d.Origin.TransformBy(otherMatrix3d);
             var vectCurrentOther = GetPosition().GetVectorTo(pointTrans);
