@@ -64,14 +64,12 @@ namespace SoldeVan.Test
 
                 CurrentPoint = connectionGrip.GripPoint + offset;
 
-                // The block follows the cursor first, so that its bounds are where the partners
-                // are looked for; then it snaps to the nearest one, if there is one.
-                connectionGrip.Move(CurrentPoint);
-
                 Connection nearConnection = GetNearConnection(entity.ObjectId, connectionGrip);
 
                 if (nearConnection != null)
                     connectionGrip.MoveToConnection(nearConnection);
+                else
+                    connectionGrip.Move(CurrentPoint);
             }
 
             if (otherGrips.Any())
