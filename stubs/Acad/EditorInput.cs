@@ -126,7 +126,9 @@ namespace Autodesk.AutoCAD.EditorInput
 
         /// <summary>
         /// Drags the grip at gripPoint by offset as the host does: the grip overrules of the entity's
-        /// class give its grips, then GripStart, MoveGripPointsAt and GripEnd. False when no grip is there.
+        /// class give its grips; after GripStart, MoveGripPointsAt is called as the cursor moves
+        /// there in steps of at most 10 units, and once more for the click, then GripEnd.
+        /// False when no grip is at gripPoint.
         /// </summary>
         public bool DragGrip(ObjectId entityId, Point3d gripPoint, Vector3d offset)
         {
@@ -141,8 +143,12 @@ namespace Autodesk.AutoCAD.EditorInput
                 return false;
 
             grip.OnGripStatusChanged(entityId, GripData.Status.GripStart);
-            foreach (GripOverrule overrule in overrules)
-                overrule.MoveGripPointsAt(entity, new GripDataCollection { grip }, offset, 0);
+            int steps = Math.Max(1, (int)Math.Ceiling(offset.Length / 10));
+            for (int step = 1; step <= steps + 1; step++)
+            {
+                foreach (GripOverrule overrule in overrules)
+                    overrule.MoveGripPointsAt(entity, new GripDataCollection { grip }, offset * Math.Min(step, steps) / steps, 0);
+            }
             grip.OnGripStatusChanged(entityId, GripData.Status.GripEnd);
             return true;
         }
