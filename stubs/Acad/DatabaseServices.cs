@@ -557,13 +557,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class BlockTableRecord : DBObject, IEnumerable<ObjectId>
+    public abstract class SymbolTableRecord : DBObject
+    {
+        public string Name { get; set; }
+    }
+
+    public class BlockTableRecord : SymbolTableRecord, IEnumerable<ObjectId>
     {
         public const string ModelSpace = "*Model_Space";
 
         private readonly List<ObjectId> _entities = new List<ObjectId>();
-
-        public string Name { get; set; }
 
         public bool IsDynamicBlock { get; internal set; }
 
@@ -582,7 +585,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class BlockTable : DBObject, IEnumerable<ObjectId>
+    public class TextStyleTableRecord : SymbolTableRecord
+    {
+    }
+
+    /// <summary>Records found by name, case-insensitively.</summary>
+    public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
     {
         private readonly List<ObjectId> _records = new List<ObjectId>();
 
@@ -591,9 +599,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Has(string key) => !Find(key).IsNull;
 
         private ObjectId Find(string key) =>
-            _records.FirstOrDefault(id => string.Equals(((BlockTableRecord)id.Object).Name, key, StringComparison.OrdinalIgnoreCase));
+            _records.FirstOrDefault(id => string.Equals(((SymbolTableRecord)id.Object).Name, key, StringComparison.OrdinalIgnoreCase));
 
-        public ObjectId Add(BlockTableRecord value)
+        public ObjectId Add(SymbolTableRecord value)
         {
             ObjectId id = Database.Add(value);
             value.OwnerId = ObjectId;
@@ -606,25 +614,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class TextStyleTableRecord : DBObject
+    public class BlockTable : SymbolTable
     {
-        public string Name { get; set; }
     }
 
-    public class TextStyleTable : DBObject, IEnumerable<ObjectId>
+    public class TextStyleTable : SymbolTable
     {
-        private readonly List<ObjectId> _records = new List<ObjectId>();
-
-        public ObjectId Add(TextStyleTableRecord value)
-        {
-            ObjectId id = Database.Add(value);
-            value.OwnerId = ObjectId;
-            _records.Add(id);
-            return id;
-        }
-
-        public IEnumerator<ObjectId> GetEnumerator() => _records.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -117,7 +117,7 @@ namespace Autodesk.AutoCAD
             text.Position = ReadPoint(json["position"]);
             text.TextString = (string)json["text"] ?? string.Empty;
             if (json["style"] != null)
-                text.TextStyleId = db.TextStyleTable.First(id => ((TextStyleTableRecord)id.GetObject(OpenMode.ForRead)).Name == (string)json["style"]);
+                text.TextStyleId = db.TextStyleTable[(string)json["style"]];
             return text;
         }
 
