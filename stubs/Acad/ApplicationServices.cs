@@ -20,21 +20,18 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Reads the drawing file and makes it the active document.</summary>
         public Document Open(string fileName, bool forReadOnly)
         {
-            MdiActiveDocument = new Document(DrawingFile.Read(fileName), fileName);
+            MdiActiveDocument = new Document(DrawingFile.Read(fileName));
             return MdiActiveDocument;
         }
     }
 
     public class Document
     {
-        internal Document(Database database, string name)
+        internal Document(Database database)
         {
             Database = database;
-            Name = name;
             Editor = new Editor(this);
         }
-
-        public string Name { get; }
 
         public Database Database { get; }
 

@@ -41,8 +41,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Handle Handle => Object?.Handle ?? new Handle();
 
-        public Database Database => Object?.Database;
-
         public DBObject GetObject(OpenMode mode)
         {
             if (Object == null)
@@ -118,7 +116,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Database : IDisposable
+    public class Database
     {
         private readonly Dictionary<long, DBObject> _objects = new Dictionary<long, DBObject>();
         private long _nextHandle = 1;
@@ -141,8 +139,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Tablestyle { get; set; }
 
         public TransactionManager TransactionManager { get; }
-
-        public string Filename { get; internal set; }
 
         internal BlockTable BlockTable => (BlockTable)BlockTableId.Object;
 
@@ -192,8 +188,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             DrawingFile.Write(this, fileName);
         }
-
-        public void Dispose() { }
     }
 
     public class TransactionManager
@@ -207,15 +201,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public DBObject GetObject(ObjectId id, OpenMode mode) => id.GetObject(mode);
 
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => id.GetObject(mode);
-
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) => id.GetObject(mode);
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
 
         public void Commit() { }
-
-        public void Abort() { }
 
         public void Dispose() { }
     }
@@ -240,8 +230,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database { get; internal set; }
 
         public ObjectId OwnerId { get; internal set; }
-
-        public bool IsErased => false;
 
         public void RecordGraphicsModified(bool setModified) { }
 
@@ -350,8 +338,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal AttributeCollection(BlockReference owner) { _owner = owner; }
 
-        public int Count => _ids.Count;
-
         public ObjectId AppendAttribute(AttributeReference attributeReference)
         {
             ObjectId id = _owner.Database.Add(attributeReference);
@@ -396,8 +382,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public int Count => Items.Count;
 
-        public DynamicBlockReferenceProperty this[int index] => Items[index];
-
         public IEnumerator<DynamicBlockReferenceProperty> GetEnumerator() => Items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -426,11 +410,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Matrix3d BlockTransform => _transform;
 
-        public Point3d Position
-        {
-            get => Point3d.Origin.TransformBy(_transform);
-            set => _transform = _transform.PreMultiplyBy(Matrix3d.Displacement(Position.GetVectorTo(value)));
-        }
+        public Point3d Position => Point3d.Origin.TransformBy(_transform);
 
         /// <summary>Angle of the block's X axis about Z, 0..2pi.</summary>
         public double Rotation
@@ -441,7 +421,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 double angle = Math.Atan2(x.Y, x.X);
                 return angle < 0 ? angle + 2 * Math.PI : angle;
             }
-            set => _transform = _transform.PreMultiplyBy(Matrix3d.Rotation(value - Rotation, Vector3d.ZAxis, Position));
         }
 
         internal double Scale => Vector3d.XAxis.TransformBy(_transform).Length;
@@ -530,10 +509,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public int NumColumns => CellsData.GetLength(1);
 
-        public double RowHeight { get; private set; }
-
-        public double ColumnWidth { get; private set; }
-
         public void SetSize(int rows, int columns)
         {
             CellsData = new Cell[rows, columns];
@@ -542,19 +517,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     CellsData[row, column] = new Cell();
         }
 
-        public void SetRowHeight(double height) { RowHeight = height; }
+        public void SetRowHeight(double height) { }
 
-        public void SetColumnWidth(double width) { ColumnWidth = width; }
+        public void SetColumnWidth(double width) { }
 
         public void GenerateLayout() { }
-
-        public override Extents3d? Bounds =>
-            new Extents3d(Position + new Vector3d(0, -RowHeight * NumRows, 0), Position + new Vector3d(ColumnWidth * NumColumns, 0, 0));
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            Position = Position.TransformBy(transform);
-        }
     }
 
     public abstract class SymbolTableRecord : DBObject
@@ -594,12 +561,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<ObjectId> _records = new List<ObjectId>();
 
-        public ObjectId this[string key] => Has(key) ? Find(key) : throw new KeyNotFoundException("eKeyNotFound: " + key);
-
-        public bool Has(string key) => !Find(key).IsNull;
-
-        private ObjectId Find(string key) =>
-            _records.FirstOrDefault(id => string.Equals(((SymbolTableRecord)id.Object).Name, key, StringComparison.OrdinalIgnoreCase));
+        public ObjectId this[string key]
+        {
+            get
+            {
+                ObjectId found = _records.FirstOrDefault(id => string.Equals(((SymbolTableRecord)id.Object).Name, key, StringComparison.OrdinalIgnoreCase));
+                return found.IsNull ? throw new KeyNotFoundException("eKeyNotFound: " + key) : found;
+            }
+        }
 
         public ObjectId Add(SymbolTableRecord value)
         {

@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD
             JObject root = JObject.Parse(File.ReadAllText(fileName));
             // New handles start after the file's own, so that no object takes another's.
             var handles = root.SelectTokens("$..handle").Select(x => ParseHandle((string)x)).ToList();
-            var db = new Database(handles.Count == 0 ? 0 : handles.Max()) { Filename = fileName };
+            var db = new Database(handles.Count == 0 ? 0 : handles.Max());
 
             foreach (JObject style in root["textStyles"] ?? new JArray())
                 db.TextStyleTable.Add(WithHandle(db, new TextStyleTableRecord { Name = (string)style["name"] }, style));

@@ -33,8 +33,6 @@ namespace Autodesk.AutoCAD.EditorInput
 
         internal SelectionSet(ObjectId[] ids) { _ids = ids; }
 
-        public int Count => _ids.Length;
-
         public ObjectId[] GetObjectIds() => (ObjectId[])_ids.Clone();
     }
 

@@ -51,7 +51,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
         public static Vector3d operator *(Vector3d a, double k) => new Vector3d(a.X * k, a.Y * k, a.Z * k);
-        public static Vector3d operator *(double k, Vector3d a) => a * k;
         public static Vector3d operator /(Vector3d a, double k) => new Vector3d(a.X / k, a.Y / k, a.Z / k);
 
         public override string ToString() => $"({X},{Y},{Z})";
@@ -77,7 +76,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Point3d operator +(Point3d p, Vector3d v) => p.Add(v);
         public static Point3d operator -(Point3d p, Vector3d v) => p.Add(-v);
-        public static Vector3d operator -(Point3d a, Point3d b) => b.GetVectorTo(a);
 
         /// <summary>Equal within 1e-10, as the host's global tolerance.</summary>
         public static bool operator ==(Point3d a, Point3d b) => a.DistanceTo(b) <= 1e-10;
