@@ -94,9 +94,9 @@ namespace SoldeVan.Test
                 BlockTableRecord modelSpace = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(doc.Database), OpenMode.ForRead) as BlockTableRecord;
 
                 List<AcadBlockWithConn> nearBlocks = modelSpace.Cast<ObjectId>()
-                    .Where(id => id != draggedId && tr.GetObject(id, OpenMode.ForRead) is BlockReference)
+                    .Where(id => id != draggedId)
                     .Select(id => AcadBlockWithConn.TryGetBlock(tr, id, isInit: true))
-                    .Where(block => Extents3dExtension.IsIntersectOnZPlane(block.Bound3d, connectionGrip.AcadBlock.Bound3d))
+                    .Where(block => block != null && Extents3dExtension.IsIntersectOnZPlane(block.Bound3d, connectionGrip.AcadBlock.Bound3d))
                     .ToList();
 
                 if (mainConnection is ConnectionPoint)
