@@ -124,7 +124,7 @@ namespace SoldeVan.Tests
                 Assert.Equal((Autodesk.AutoCAD.Colors.ColorMethod.ByLayer, (short)0), (color.ColorMethod, color.ColorIndex));
             }
             var failed = doc.Get<BlockReference>("A3").Color;
-            Assert.Equal((Autodesk.AutoCAD.Colors.ColorMethod.ByBlock, (short)240), (failed.ColorMethod, failed.ColorIndex));
+            Assert.Equal((Autodesk.AutoCAD.Colors.ColorMethod.ByAci, (short)240), (failed.ColorMethod, failed.ColorIndex));
             Assert.Equal(256, doc.Get<Line>("B1").Color.ColorIndex);
         }
 

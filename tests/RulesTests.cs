@@ -145,6 +145,14 @@ namespace SoldeVan.Tests
         }
 
         [Fact]
+        public void ABlockFetchedWithoutAPickPointIsLeftInPlace()
+        {
+            var block = Block(Drawing.Open("rules.json"), "A1");
+
+            Assert.Equal(new Point3d(7, 8, 0), new Point3d(7, 8, 0).TransformBy(block.GetChangeMatrix(new Point3d(100, 100, 0))));
+        }
+
+        [Fact]
         public void TraysOverThreeThousandAreTooLongOnlyInTopOrFrontView()
         {
             var doc = Drawing.Open("rules.json");

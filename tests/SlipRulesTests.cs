@@ -68,12 +68,8 @@ namespace SoldeVan.Tests
             var end = block.MainConnection;
             var facing = -Vector3d.XAxis.TransformBy(partner.GetTotalTransform());
 
-            // The end faces +X and the partner +Y, so the end must turn a quarter turn clockwise.
-            block.GetChangeMatrix(partner);
-            Assert.True(Vector3d.XAxis.TransformBy(end.GetTotalTransform()).IsCodirectionalTo(facing));
-
-            // The turn is made about where the marker was before the move, so it lands on the
-            // partner's marker only at the snap loop's next step, a plain move.
+            // The end faces +X and the partner +Y, so the end must turn a quarter turn clockwise;
+            // it turns about itself before it moves, so one step lands it on the partner.
             block.GetChangeMatrix(partner);
             Assert.True(Vector3d.XAxis.TransformBy(end.GetTotalTransform()).IsCodirectionalTo(facing));
             Assert.Equal(partner.GetPosition(), end.GetPosition());

@@ -48,6 +48,11 @@ namespace SoldeVan.Commands
 
                     // Only the first selected object is copied, even when several are selected.
                     var brefId = res.Value.GetObjectIds().First();
+                    if (!(acTrans.GetObject(brefId, OpenMode.ForRead) is BlockReference))
+                    {
+                        ed.WriteMessage("\nВыбранный объект не является блоком!");
+                        return;
+                    }
                     var brefIds = new ObjectIdCollection();
                     brefIds.Add(brefId);
 

@@ -188,13 +188,13 @@ namespace SoldeVan.Model
 
         /// <summary>
         /// Gets the transform that moves MainConnection onto newConnection and also applies it to
-        /// this block's cached matrix and bounds. When either connection is null it returns a
-        /// default Matrix3d and changes nothing.
+        /// this block's cached matrix and bounds. When either connection is null it returns the
+        /// identity and changes nothing.
         /// </summary>
         public Matrix3d GetChangeMatrix(Connection newConnection)
         {
             if (MainConnection == null || newConnection == null)
-                return new Matrix3d();
+                return Matrix3d.Identity;
 
             Matrix3d matr = MainConnection.GetChangeMatrix(newConnection);
 
@@ -222,7 +222,7 @@ namespace SoldeVan.Model
         public Matrix3d GetChangeMatrix(Point3d newPoint)
         {
             if (MainConnection == null)
-                return new Matrix3d();
+                return Matrix3d.Identity;
 
             Matrix3d matr = MainConnection.GetChangeMatrix(newPoint);
 

@@ -73,7 +73,7 @@ namespace SoldeVan.Model
             }
 
             // Index 240 marks failure.
-            Color colorFail = Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByBlock, 240);
+            Color colorFail = Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 240);
 
             foreach(var pair in _dict)
             {

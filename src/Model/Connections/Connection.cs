@@ -146,7 +146,9 @@ namespace SoldeVan.Model.Connections
 
             Point3d projectionPoint = source.ProjectPointOntoOnLine(start, end);
 
-            Point3d nearestPoint = connectionLine.AcadLine.GetClosestPointTo(source, extend: false);
+            Point3d nearestPoint;
+            using (Line acadLine = connectionLine.AcadLine)
+                nearestPoint = acadLine.GetClosestPointTo(source, extend: false);
 
             if (projectionPoint.IsPointBetwen(start, end))
             {
