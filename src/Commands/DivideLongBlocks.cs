@@ -93,11 +93,11 @@ namespace SoldeVan.Commands
 			double length = l1 - offset;
 
 			// The copy is made before SetLength, so it starts from the unshortened block.
-			ObjectId newObjectId = block.CreateNewCopyOfBusbarAndMove(tr, 3000d - length);
+			ObjectId newObjectId = block.CreateNewCopyOfBusbarAndMove(tr, Constants.MaxLengthOfBusbar - length);
 			AcadBlockWithConn newBlock = AcadBlockWithConn.TryGetBlock(tr, newObjectId, true);
 
-			block.SetLength(tr, 3000d);
-			newBlock.SetLength(tr, l1 - 3000d + length);
+			block.SetLength(tr, Constants.MaxLengthOfBusbar);
+			newBlock.SetLength(tr, l1 - Constants.MaxLengthOfBusbar + length);
 
 			if (newObjectId != ObjectId.Null)
 			{

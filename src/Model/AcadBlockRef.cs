@@ -56,11 +56,11 @@ namespace SoldeVan.Model
             // from GetValueFromProps.
             var propertyToFind = new List<string>()
             {
-                "Длина лотка",
-                "Длина переноса",
-                "Вид",
-                "Отражение консоли",
-                "Наличие крышки"
+                Constants.NameParameter_LengthBusbar,
+                Constants.NameParameter_LengthBusbarForDisplacement,
+                Constants.NameParameter_View,
+                Constants.NameParameter_MirrorElement,
+                Constants.NameParameter_IsExistCover
             };
 
             Attributes = GetAttributes(tr);
@@ -168,10 +168,10 @@ namespace SoldeVan.Model
         /// </summary>
         public bool IsRightLengthOfBusbar()
         {
-            if (Properties.TryGetValue("Вид", out object viewType))
+            if (Properties.TryGetValue(Constants.NameParameter_View, out object viewType))
             {
-                bool isView = viewType.ToString().ToLower().CompareTo("Вид сверху".ToLower()) == 0
-                   || viewType.ToString().ToLower().CompareTo("Вид спереди".ToLower()) == 0;
+                bool isView = viewType.ToString().ToLower().CompareTo(Constants.NameParameter_ViewValueUp.ToLower()) == 0
+                   || viewType.ToString().ToLower().CompareTo(Constants.NameParameter_ViewValueFront.ToLower()) == 0;
 
                 if(!isView)
                 {
@@ -179,7 +179,7 @@ namespace SoldeVan.Model
                 }
             }
 
-            if (Properties.TryGetValue("Длина лотка", out object lengthObj))
+            if (Properties.TryGetValue(Constants.NameParameter_LengthBusbar, out object lengthObj))
             {
                 double length = 0;
 
@@ -188,7 +188,7 @@ namespace SoldeVan.Model
                     length = lengthDouble;
                 }
 
-                if(length > 3000 && Math.Abs(length - 3000d) > 0.001)
+                if(length > Constants.MaxLengthOfBusbar && Math.Abs(length - Constants.MaxLengthOfBusbar) > Constants.MinDistance)
                 {
                     return false;
                 }
@@ -199,11 +199,11 @@ namespace SoldeVan.Model
 
         public bool IsExistCover()
         {
-            if (Properties.TryGetValue("Наличие крышки", out object isExistCoverObj))
+            if (Properties.TryGetValue(Constants.NameParameter_IsExistCover, out object isExistCoverObj))
             {
                 // Case-insensitive match against "Да"; any other value, or a missing property,
                 // means no lid.
-                bool isExistCover = isExistCoverObj.ToString().ToLower().CompareTo("Да".ToLower()) == 0;
+                bool isExistCover = isExistCoverObj.ToString().ToLower().CompareTo(Constants.NameParameter_ExistCover.ToLower()) == 0;
 
                 return isExistCover;
             }
@@ -213,7 +213,7 @@ namespace SoldeVan.Model
 
         public double GetLengthOfBusbar()
         {
-            if (Properties.TryGetValue("Длина лотка", out object lengthObj))
+            if (Properties.TryGetValue(Constants.NameParameter_LengthBusbar, out object lengthObj))
             {
                 double length = 0;
 
@@ -235,7 +235,7 @@ namespace SoldeVan.Model
         /// </summary>
         public double GetDisplacementOfBusbar()
         {
-            if (Properties.TryGetValue("Длина переноса", out object lengthObj))
+            if (Properties.TryGetValue(Constants.NameParameter_LengthBusbarForDisplacement, out object lengthObj))
             {
                 double length = 0;
 
@@ -252,12 +252,12 @@ namespace SoldeVan.Model
 
         public void SetRightLength( Transaction tr)
         {
-            BlockReferenceManager.SetProp(tr, Id, "Длина лотка", 3000d);
+            BlockReferenceManager.SetProp(tr, Id, Constants.NameParameter_LengthBusbar, Constants.MaxLengthOfBusbar);
         }
 
         public void SetLength(Transaction tr,double length)
         {
-            BlockReferenceManager.SetProp(tr, Id,"Длина лотка", length);
+            BlockReferenceManager.SetProp(tr, Id,Constants.NameParameter_LengthBusbar, length);
         }
 
         public ObjectId CreateNewCopyOfBusbarAndMove(Transaction tr,double lengthMove)

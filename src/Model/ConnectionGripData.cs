@@ -175,7 +175,7 @@ namespace SoldeVan.Model
                     AcadBlock = AcadBlockWithConn.TryGetBlock(tr, _idBockRef, GripPoint);
                     // Must run after TryGetBlock assigns AcadBlock, which every later Move call
                     // depends on.
-                    AcadBlock.AddSizeBound(100);
+                    AcadBlock.AddSizeBound(Constants.MaxDistance);
                     if (!_drawbles.Any())
                     {
                         _drawbles = BlockReferenceManager.GetDrawables(tr, _idBockRef);

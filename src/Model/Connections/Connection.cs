@@ -20,40 +20,40 @@ namespace SoldeVan.Model.Connections
         public Connection(Transaction tr, ObjectId idBlocRef, AcadBlockRef parent) : base(tr, idBlocRef, parent)
         {
             Init(tr);
-            ConnectionType = this.GetValueFromAttr("TYPEOFCONNECTION");
+            ConnectionType = this.GetValueFromAttr(Constants.TagTypeOfConnection);
             // View is taken from the parent block, not from the connection itself.
-            View = parent.GetValueFromAttr("Вид");
-            var view = this.GetValueFromAttr("Вид соединения");
-            var startOrEnd = this.GetValueFromAttr("Начало\\Конец");
+            View = parent.GetValueFromAttr(Constants.TagView);
+            var view = this.GetValueFromAttr(Constants.TagType);
+            var startOrEnd = this.GetValueFromAttr(Constants.TagTypePointOfLine);
             // Unrecognised attribute values leave TypeOfConnection at None; NameGroup is read only
             // for line connections.
-            if (view == "Точка")
+            if (view == Constants.ValueForPointConnection)
             {
-                if (startOrEnd == "Start")
+                if (startOrEnd == Constants.ValueForStart)
                 {
                     this.TypeOfConnection = TypeOfConnection.StartPoint;
                 }
-                else if (startOrEnd == "End")
+                else if (startOrEnd == Constants.ValueForEnd)
                 {
                     this.TypeOfConnection = TypeOfConnection.EndPoint;
                 }
-                else if (startOrEnd == "Any")
+                else if (startOrEnd == Constants.ValueForAny)
                 {
                     this.TypeOfConnection = TypeOfConnection.AnyPoint;
 
                 }
             }
-            else if (view == "Линия")
+            else if (view == Constants.ValueForLineConnection)
             {
-                if (startOrEnd == "Start")
+                if (startOrEnd == Constants.ValueForStart)
                 {
                     this.TypeOfConnection = TypeOfConnection.StartOfLine;
                 }
-                else if (startOrEnd == "End")
+                else if (startOrEnd == Constants.ValueForEnd)
                 {
                     this.TypeOfConnection = TypeOfConnection.EndOfLine;
                 }
-                NameGroup = this.GetValueFromAttr("CONNECTIONGROUP");
+                NameGroup = this.GetValueFromAttr(Constants.TagConnectionGroup);
             }
 
 
@@ -91,7 +91,7 @@ namespace SoldeVan.Model.Connections
                 var vector = Vector3d.XAxis.TransformBy(matrix);
 
                 var lengthPointVector = point.GetAsVector().Length;
-                if (lengthPointVector < 1e-3 && vector.IsCodirectionalTo(Vector3d.XAxis)) return true;
+                if (lengthPointVector < Constants.MinDistance && vector.IsCodirectionalTo(Vector3d.XAxis)) return true;
             }
             return false;
         }

@@ -79,7 +79,7 @@ namespace SoldeVan.Model.Connections
             {
                 throw new Exception("Не совпадают типы соединений у начало и конца линии");
             }
-            if (Length <= 0.001)
+            if (Length <= Constants.MinDistance)
             {
                 throw new Exception("Длина меньше минимально возможного");
             }
@@ -99,7 +99,7 @@ namespace SoldeVan.Model.Connections
             var y = localVec.DotProduct(Vector3d.YAxis);
             // A negative Y means the segment points clockwise from X; for example, a vector at -30
             // degrees gives 30, and 360 - 30 = 330 turns it correctly.
-            if (Math.Abs(y) > 0.001)
+            if (Math.Abs(y) > Constants.MinValue)
             {
                 if (y < 0)
                 {
