@@ -30,7 +30,7 @@ namespace SoldeVan.Commands
                     (from id in btr.Cast<ObjectId>().Where(id => id.ObjectClass == brclass)
                      select tr.GetObject(id, OpenMode.ForWrite, false, true) as BlockReference);
                 // Группируем определения динамических блоков по имени
-                var dynBlockRefs = btr.Cast<ObjectId>()
+                var dynBlockDefs = btr.Cast<ObjectId>()
                     .Where(id => id.ObjectClass == brclass)
                     .Select(id => tr.GetObject(id, OpenMode.ForRead) as BlockReference)
                     .Select(br => tr.GetObject(br.DynamicBlockTableRecord, OpenMode.ForWrite) as BlockTableRecord)
@@ -51,11 +51,11 @@ namespace SoldeVan.Commands
                     }
                 }
 
-                foreach (var dynBlockRef in dynBlockRefs)
+                foreach (var dynBlockDefGroup in dynBlockDefs)
                 {
                    // Every item in a group is the same definition, so the first one is enough.
-                   var dynBlockRefsFirst = dynBlockRef.First();
-                    foreach (ObjectId id in dynBlockRefsFirst)
+                   var dynBlockDef = dynBlockDefGroup.First();
+                    foreach (ObjectId id in dynBlockDef)
                     {
                         Entity ent = tr.GetObject(id, OpenMode.ForWrite) as Entity;
                         // Ids that do not open as entities are skipped.
@@ -82,7 +82,7 @@ namespace SoldeVan.Commands
                     // definitions are still processed.
                     try
                     {
-                        dynBlockRefsFirst.UpdateAnonymousBlocks();
+                        dynBlockDef.UpdateAnonymousBlocks();
                     }
                     catch
                     {

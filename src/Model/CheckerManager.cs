@@ -11,13 +11,13 @@ namespace SoldeVan.Model
     /// </summary>
     internal class CheckerManager
     {
-        private static Dictionary<AcadBlockWithConn, bool> _dict;
+        private static Dictionary<AcadBlockWithConn, bool> _isBlockConnected;
 
         internal static void Check(Transaction tr, List<ObjectId> objectIds)
         {
             // Static but rebuilt on each call, keyed by reference, so blocks are only compared
             // within one run.
-            _dict = new Dictionary<AcadBlockWithConn, bool>();
+            _isBlockConnected = new Dictionary<AcadBlockWithConn, bool>();
 
             Color color = Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByLayer, 0);
 
@@ -39,10 +39,10 @@ namespace SoldeVan.Model
 
             foreach (AcadBlockWithConn acadBlockConn in controllList)
             {
-                _dict.Add(acadBlockConn, false);
+                _isBlockConnected.Add(acadBlockConn, false);
             }
 
-            PairsManager pairAcadManager = PairsManager.GetInstance();
+            PairsManager pairsManager = PairsManager.GetInstance();
 
             // Every ordered pair of blocks is tried, so the cost grows with the square of the
             // total number of connections.
@@ -59,12 +59,12 @@ namespace SoldeVan.Model
                         {
                             if(mainConnection.IsConnected(secondConnection))
                             { 
-                                ConnectingPair connectingPair = pairAcadManager.GetConnectingPair(mainConnection, secondConnection);
+                                ConnectingPair connectingPair = pairsManager.GetConnectingPair(mainConnection, secondConnection);
 
                                 if (connectingPair != null)
                                 {
-                                    _dict[acadBlockConnFirst] = true;
-                                    _dict[acadBlockConnSecond] = true;
+                                    _isBlockConnected[acadBlockConnFirst] = true;
+                                    _isBlockConnected[acadBlockConnSecond] = true;
                                 }
                             }
                         }
@@ -75,7 +75,7 @@ namespace SoldeVan.Model
             // Index 240 marks failure.
             Color colorFail = Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 240);
 
-            foreach(var pair in _dict)
+            foreach(var pair in _isBlockConnected)
             {
                 if(!pair.Value)
                     pair.Key.SetColor( tr, colorFail);

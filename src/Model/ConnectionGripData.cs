@@ -46,13 +46,13 @@ namespace SoldeVan.Model
         {
             // Pixels per drawing unit at the grip, used to turn the grip size in pixels into a
             // model-space half-width.
-            var pixelPerMeter = vd.Viewport.GetNumPixelsInUnitSquare(GripPoint);
+            var pixelsPerUnit = vd.Viewport.GetNumPixelsInUnitSquare(GripPoint);
             var collection = new Point3dCollection();
             var to = vd.Viewport.ModelToEyeTransform;
             var point = GripPoint.TransformBy(to);
             // Half-width of the square in eye coordinates, so the grip keeps the same on-screen
             // size at any zoom.
-            var pointOffset = gripSize / pixelPerMeter.X;
+            var pointOffset = gripSize / pixelsPerUnit.X;
             collection.Add(point.Add(new Vector3d(pointOffset, pointOffset, 0)));
             collection.Add(point.Add(new Vector3d(-pointOffset, pointOffset, 0)));
             collection.Add(point.Add(new Vector3d(-pointOffset, -pointOffset, 0)));

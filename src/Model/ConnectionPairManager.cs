@@ -41,7 +41,7 @@ namespace SoldeVan.Model
     /// </summary>
     internal class PairsManager
     {
-        private static PairsManager _connectionInfoManager;
+        private static PairsManager _instance;
 
         private List<ConnectingPair> _pairs = new List<ConnectingPair>();
 
@@ -69,18 +69,18 @@ namespace SoldeVan.Model
 
         public static PairsManager GetInstance()
         {
-            if(_connectionInfoManager == null)
+            if(_instance == null)
             {
-                _connectionInfoManager = new PairsManager();
+                _instance = new PairsManager();
             }
 
-            return _connectionInfoManager;
+            return _instance;
         }
 
 
         public static void RemovePairs()
         {
-            _connectionInfoManager = null;
+            _instance = null;
         }
 
 

@@ -107,8 +107,8 @@ namespace SoldeVan.Model.Connections
         public static Connection GetNearConnectionPoint(Point3d point, List<ConnectionPoint> connections, double maxDistance)
         {
             if (!connections.Any()) return null;
-            var point1 = connections.OrderBy(conn => GetDistance(conn.GetPosition(), point)).FirstOrDefault();
-            return GetDistance(point1.GetPosition(), point) < maxDistance ? point1 : null;
+            var nearPoint = connections.OrderBy(conn => GetDistance(conn.GetPosition(), point)).FirstOrDefault();
+            return GetDistance(nearPoint.GetPosition(), point) < maxDistance ? nearPoint : null;
         }
 
         public static double GetDistance(Point3d one, Point3d two)

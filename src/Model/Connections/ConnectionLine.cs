@@ -35,9 +35,9 @@ namespace SoldeVan.Model.Connections
         {
             get
             {
-                var startTtans = Start.GetTotalTransform();
+                var startTrans = Start.GetTotalTransform();
                 var endTrans = End.GetTotalTransform();
-                var resultTrans = endTrans.PreMultiplyBy(startTtans.Inverse());
+                var resultTrans = endTrans.PreMultiplyBy(startTrans.Inverse());
                 var xVector = Vector3d.XAxis;
                 xVector = xVector.TransformBy(resultTrans);
                 return xVector.GetNormal();
@@ -51,9 +51,9 @@ namespace SoldeVan.Model.Connections
         {
             get
             {
-                var startTtans = Start.GetTotalTransform();
+                var startTrans = Start.GetTotalTransform();
                 var endTrans = End.GetTotalTransform();
-                var resultTrans = endTrans.PreMultiplyBy(startTtans.Inverse());
+                var resultTrans = endTrans.PreMultiplyBy(startTrans.Inverse());
                 var orginPnt = Point3d.Origin;
                 orginPnt = orginPnt.TransformBy(resultTrans);
                 return orginPnt.DistanceTo(Point3d.Origin);
@@ -86,8 +86,8 @@ namespace SoldeVan.Model.Connections
             ConnectionType = Start.ConnectionType;
             var blockMatrix = parent.GetTotalTransform();
             // Midpoint in world space, moved into block space so the frame is local to the parent.
-            var mildePnt = Point3dExtension.GetMildePoint(Start.GetPosition(), End.GetPosition());
-            var worlMildePnt = mildePnt.TransformBy(blockMatrix.Inverse());
+            var worldMiddlePoint = Point3dExtension.GetMildePoint(Start.GetPosition(), End.GetPosition());
+            var localMiddlePoint = worldMiddlePoint.TransformBy(blockMatrix.Inverse());
             var startMatrix = Start.GetTotalTransform();
             var lineXVec = Vector3d.XAxis;
             lineXVec = lineXVec.TransformBy(startMatrix);
@@ -95,7 +95,7 @@ namespace SoldeVan.Model.Connections
             // GetAngleTo gives an unsigned angle from 0 to pi, so the sign is recovered from the Y
             // component below.
             var rotateAngle = localVec.GetAngleTo(Vector3d.XAxis);
-            var locRotateMatrix = Matrix3d.Rotation(rotateAngle, Vector3d.ZAxis, worlMildePnt);
+            var locRotateMatrix = Matrix3d.Rotation(rotateAngle, Vector3d.ZAxis, localMiddlePoint);
             var y = localVec.DotProduct(Vector3d.YAxis);
             // A negative Y means the segment points clockwise from X; for example, a vector at -30
             // degrees gives 30, and 360 - 30 = 330 turns it correctly.
@@ -103,10 +103,10 @@ namespace SoldeVan.Model.Connections
             {
                 if (y < 0)
                 {
-                    locRotateMatrix = Matrix3d.Rotation(2 * Math.PI - rotateAngle, Vector3d.ZAxis, worlMildePnt);
+                    locRotateMatrix = Matrix3d.Rotation(2 * Math.PI - rotateAngle, Vector3d.ZAxis, localMiddlePoint);
                 }
             }
-            var locDisplace = Matrix3d.Displacement(worlMildePnt.GetAsVector());
+            var locDisplace = Matrix3d.Displacement(localMiddlePoint.GetAsVector());
             // Rotation is applied after the move to the midpoint, giving the segment's local
             // frame.
             _matrix = locDisplace.PreMultiplyBy(locRotateMatrix);
@@ -118,40 +118,40 @@ namespace SoldeVan.Model.Connections
         public override Matrix3d GetChangeMatrix(Connection otherConnection)
         {
             var otherConLine = otherConnection as ConnectionLine;
-            return GeRotation(otherConLine).PreMultiplyBy(GetDisplacement(otherConLine, ConnectionGripOverrule.CurrentPoint));
+            return GetRotation(otherConLine).PreMultiplyBy(GetDisplacement(otherConLine, ConnectionGripOverrule.CurrentPoint));
         }
-        private Matrix3d GeRotation(ConnectionLine otherConnectionLine)
+        private Matrix3d GetRotation(ConnectionLine otherConnectionLine)
         {
-            var circusClose = otherConnectionLine.GetTotalTransform();
+            var otherMatrix = otherConnectionLine.GetTotalTransform();
             // Turning the other frame half a turn about its own position makes the two X axes face
             // each other rather than point the same way.
-            var mnogo = Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, otherConnectionLine.GetPosition());
-            var llll = circusClose.PreMultiplyBy(mnogo);
-            var otherXlocVec = Vector3d.XAxis.TransformBy(llll);
-            var curlixVec = Vector3d.XAxis.TransformBy(GetTotalTransform());
+            var halfTurn = Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, otherConnectionLine.GetPosition());
+            var facingMatrix = otherMatrix.PreMultiplyBy(halfTurn);
+            var otherXVec = Vector3d.XAxis.TransformBy(facingMatrix);
+            var thisXVec = Vector3d.XAxis.TransformBy(GetTotalTransform());
             // The angle is taken counterclockwise about Z, so a clockwise turn is one past pi.
-            var angleBetwen = curlixVec.GetAngleTo(otherXlocVec, Vector3d.ZAxis);
-            var rotatein = Matrix3d.Rotation(angleBetwen, Vector3d.ZAxis, GetPosition());
-            return rotatein;
+            var angleBetwen = thisXVec.GetAngleTo(otherXVec, Vector3d.ZAxis);
+            var rotation = Matrix3d.Rotation(angleBetwen, Vector3d.ZAxis, GetPosition());
+            return rotation;
         }
         private Matrix3d GetDisplacement(ConnectionLine otherConnectionLine, Point3d sourcePoint)
         {
-            var startOtherLineWorl = otherConnectionLine.Start.GetPosition();
+            var startOtherLineWorld = otherConnectionLine.Start.GetPosition();
             var endOtherLineWorld = otherConnectionLine.End.GetPosition();
-            var DirectThis = this.Direction;
-            var DirectOther = otherConnectionLine.Direction;
-            var cosinus = DirectThis.DotProduct(DirectOther);
+            var thisDirection = this.Direction;
+            var otherDirection = otherConnectionLine.Direction;
+            var cosinus = thisDirection.DotProduct(otherDirection);
             // Rejects pairs whose unit directions are not parallel or antiparallel, within 1e-10.
             if (Math.Abs(cosinus) - 1 > 0.0000000001)
             {
                 throw new Exception("Линии не параллельны");
             }
-            var projectOnOther = sourcePoint.ProjectPointOntoOnLine(startOtherLineWorl, endOtherLineWorld);
-            if (projectOnOther.IsPointBetwen(startOtherLineWorl, endOtherLineWorld))
+            var projectOnOther = sourcePoint.ProjectPointOntoOnLine(startOtherLineWorld, endOtherLineWorld);
+            if (projectOnOther.IsPointBetwen(startOtherLineWorld, endOtherLineWorld))
             {
                 // The projected point is kept only if a half length fits on both sides, so this
                 // segment stays inside the other one.
-                if (projectOnOther.DistanceTo(startOtherLineWorl) > Length / 2 && projectOnOther.DistanceTo(endOtherLineWorld) > Length / 2)
+                if (projectOnOther.DistanceTo(startOtherLineWorld) > Length / 2 && projectOnOther.DistanceTo(endOtherLineWorld) > Length / 2)
                 {
                     Vector3d vectCurrentToProject = GetPosition().GetVectorTo(projectOnOther);
                     return Matrix3d.Displacement(vectCurrentToProject);
@@ -161,15 +161,15 @@ namespace SoldeVan.Model.Connections
             Vector3d vect = Vector3d.ZAxis;
             // Otherwise this segment's centre is placed half a length in from the nearer end of
             // the other segment.
-            if (projectOnOther.DistanceTo(startOtherLineWorl) < projectOnOther.DistanceTo(endOtherLineWorld))
+            if (projectOnOther.DistanceTo(startOtherLineWorld) < projectOnOther.DistanceTo(endOtherLineWorld))
             {
-                pnt = startOtherLineWorl;
-                vect = startOtherLineWorl.GetVectorTo(endOtherLineWorld);
+                pnt = startOtherLineWorld;
+                vect = startOtherLineWorld.GetVectorTo(endOtherLineWorld);
             }
             else
             {
                 pnt = endOtherLineWorld;
-                vect = endOtherLineWorld.GetVectorTo(startOtherLineWorl);
+                vect = endOtherLineWorld.GetVectorTo(startOtherLineWorld);
             }
             var pos = pnt.Add(vect.GetNormal() * Length / 2);
             var vectCurrentToPos = GetPosition().GetVectorTo(pos);
@@ -197,7 +197,7 @@ namespace SoldeVan.Model.Connections
         public override Matrix3d GetChangeMatrixOFCurrentPointPosition(Connection otherConnection)
         {
             var otherConLine = otherConnection as ConnectionLine;
-            return GeRotation(otherConLine).PreMultiplyBy(GetDisplacement(otherConLine, GetPosition()));
+            return GetRotation(otherConLine).PreMultiplyBy(GetDisplacement(otherConLine, GetPosition()));
         }
     }
 }
