@@ -48,7 +48,6 @@ namespace SoldeVan.Commands
 		public void Command()
 		{
 			Document doc = ACApp.DocumentManager.MdiActiveDocument;
-			Database db = doc.Database;
 			Editor ed = doc.Editor;
 
 			PromptEntityOptions peo = new PromptEntityOptions("\nВыберите детали для проверки: ");

@@ -52,7 +52,6 @@ namespace SoldeVan.Commands
         public void Command()
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database db = doc.Database;
             Editor ed = doc.Editor;
 
             PromptEntityOptions entOpts = new PromptEntityOptions("\nВыберите детали : ");

@@ -46,7 +46,6 @@ namespace SoldeVan.Commands
 		public void Command()
 		{
 			Document doc = ACApp.DocumentManager.MdiActiveDocument;
-			Database db = doc.Database;
 			Editor ed = doc.Editor;
 
 			// The document is locked before prompting because the ribbon button runs outside a

@@ -14,7 +14,6 @@ namespace SoldeVan.Commands
             // Runs on the active drawing only and takes no user input.
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
-            Editor ed = doc.Editor;
 
             // An open-close transaction is used because every block reference and definition in
             // model space is opened inside it.
@@ -22,7 +21,7 @@ namespace SoldeVan.Commands
             {
                 // Находим все динамические блоки в чертеже
                 BlockTableRecord btr = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead) as BlockTableRecord;
-                RXClass brclass = (RXClass)RXObject.GetClass(typeof(BlockReference));
+                RXClass brclass = RXObject.GetClass(typeof(BlockReference));
                 // This query is lazy. It is evaluated only in the final loop, after the
                 // definitions are edited, and it opens each reference for write, including erased
                 // ones.

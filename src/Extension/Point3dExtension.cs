@@ -30,8 +30,7 @@ namespace SoldeVan.Extension
             var vectorFirstToThird = firstPoint.GetVectorTo(thirdPoint).GetNormal();
             var vectorSecondToThird = secondPoint.GetVectorTo(thirdPoint).GetNormal();
             var dot=vectorFirstToThird.DotProduct(vectorSecondToThird);
-            bool i= Math.Abs(Math.Abs(dot) - 1) < 0.00001;
-            return i;
+            return Math.Abs(Math.Abs(dot) - 1) < 0.00001;
         }
         public static bool IsPointBetwen(this Point3d point, Point3d firstPoint, Point3d secondPoint)
         {
@@ -44,8 +43,7 @@ namespace SoldeVan.Extension
             var vectorFirstToPoint = firstPoint.GetVectorTo(point).GetNormal();
             var vectorSecondToPoint = secondPoint.GetVectorTo(point).GetNormal();
             var dot=vectorSecondToPoint.DotProduct(vectorFirstToPoint);
-            bool i= Math.Abs(dot + 1) < 0.00001;
-            return i;
+            return Math.Abs(dot + 1) < 0.00001;
         }
         /// <summary>
         /// The projection equals |AP| times cos of the angle along the unit line direction; this
@@ -57,8 +55,7 @@ namespace SoldeVan.Extension
             var vectorPointTolinestart = startLine.GetVectorTo(currentPoint);
             var dot = vectorLine.GetNormal().DotProduct(vectorPointTolinestart.GetNormal());
             var vect=vectorLine.GetNormal() * vectorPointTolinestart.Length * dot;
-            var point= startLine.Add(vect);
-            return point;
+            return startLine.Add(vect);
         }
     }
 }

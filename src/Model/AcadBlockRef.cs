@@ -203,9 +203,7 @@ namespace SoldeVan.Model
             {
                 // Case-insensitive match against "Да"; any other value, or a missing property,
                 // means no lid.
-                bool isExistCover = isExistCoverObj.ToString().ToLower().CompareTo(Constants.NameParameter_ExistCover.ToLower()) == 0;
-
-                return isExistCover;
+                return isExistCoverObj.ToString().ToLower().CompareTo(Constants.NameParameter_ExistCover.ToLower()) == 0;
             }
 
             return false;
@@ -215,12 +213,8 @@ namespace SoldeVan.Model
         {
             if (Properties.TryGetValue(Constants.NameParameter_LengthBusbar, out object lengthObj))
             {
-                double length = 0;
-
-                if (lengthObj is double lengthDouble)
+                if (lengthObj is double length)
                 {
-                    length = lengthDouble;
-
                     return length;
                 }
             }
@@ -237,12 +231,8 @@ namespace SoldeVan.Model
         {
             if (Properties.TryGetValue(Constants.NameParameter_LengthBusbarForDisplacement, out object lengthObj))
             {
-                double length = 0;
-
-                if (lengthObj is double lengthDouble)
+                if (lengthObj is double length)
                 {
-                    length = lengthDouble;
-
                     return length;
                 }
             }
@@ -268,9 +258,7 @@ namespace SoldeVan.Model
 
             Matrix3d matrix3d = Matrix3d.Displacement(vec * lengthMove);
 
-            ObjectId idNewBlock = BlockReferenceManager.CopyBlockAndMove(tr, Id, matrix3d);
-
-            return idNewBlock;
+            return BlockReferenceManager.CopyBlockAndMove(tr, Id, matrix3d);
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace SoldeVan.Model
         private Matrix3d _baseMatrix;
 
         /// <summary>
-        /// Never read or written in the shown code.
+        /// Never read or written.
         /// </summary>
         private bool _isNeedRemoveMatrix;
 
@@ -83,9 +83,6 @@ namespace SoldeVan.Model
                 // Saved so ReturnBaseMatrix can undo later ChangePosition calls.
                 _baseMatrix = blockRef.BlockTransform;
             }
-
-            Database db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
-            Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 
             List<ObjectId> insertBlocks = BlockReferenceManager.GetInputDynamicBlock(tr, Id);
 
@@ -113,7 +110,6 @@ namespace SoldeVan.Model
             // ConnectionLine.
             var groups = connectionPoints
                 .Where(x => x.TypeOfConnection == TypeOfConnection.StartOfLine || x.TypeOfConnection == TypeOfConnection.EndOfLine)
-                .Cast<ConnectionPoint>()
                 .GroupBy(x => x.NameGroup)
                 .ToList();
 

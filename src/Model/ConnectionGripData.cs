@@ -145,8 +145,7 @@ namespace SoldeVan.Model
         {
             foreach (var entity in _drawbles)
             {
-                var entityDraw = entity;
-                entityDraw.TransformBy(matrix);
+                entity.TransformBy(matrix);
 
                 TransientManager.CurrentTransientManager.UpdateTransient(entity, new IntegerCollection());
             }
@@ -154,7 +153,6 @@ namespace SoldeVan.Model
 
         private void DisposeDrawbles()
         {
-            Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             // Erases with the same mode and subdrawing mode 128 used in InitDrawbles; these must
             // stay in sync or transients remain on screen.
             TransientManager.CurrentTransientManager.EraseTransients(TransientDrawingMode.DirectShortTerm, 128, new IntegerCollection());

@@ -28,7 +28,7 @@ namespace SoldeVan.Model
 
         public override bool Equals(object obj)
         {
-            if ((obj as PairConnection) is PairConnection pairConnection )
+            if (obj is PairConnection pairConnection)
                 return First == pairConnection.First && Second == pairConnection.Second ||
                     First == pairConnection.Second && Second == pairConnection.First;
             
@@ -113,9 +113,7 @@ namespace SoldeVan.Model
         /// </summary>
         public ConnectingPair GetConnectingPair(Connection firstConnection, Connection secondConnection)
         {
-            ConnectingPair connectingPair = _pairs.FirstOrDefault(x => x.IsSuitable(firstConnection, secondConnection));
-
-            return connectingPair;
+            return _pairs.FirstOrDefault(x => x.IsSuitable(firstConnection, secondConnection));
         }
 
         public ConnectingPair GetSimpleConnection(string firstConnection)

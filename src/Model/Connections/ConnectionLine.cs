@@ -38,9 +38,7 @@ namespace SoldeVan.Model.Connections
                 var startTrans = Start.GetTotalTransform();
                 var endTrans = End.GetTotalTransform();
                 var resultTrans = endTrans.PreMultiplyBy(startTrans.Inverse());
-                var xVector = Vector3d.XAxis;
-                xVector = xVector.TransformBy(resultTrans);
-                return xVector.GetNormal();
+                return Vector3d.XAxis.TransformBy(resultTrans).GetNormal();
             }
         }
         /// <summary>
@@ -54,9 +52,7 @@ namespace SoldeVan.Model.Connections
                 var startTrans = Start.GetTotalTransform();
                 var endTrans = End.GetTotalTransform();
                 var resultTrans = endTrans.PreMultiplyBy(startTrans.Inverse());
-                var orginPnt = Point3d.Origin;
-                orginPnt = orginPnt.TransformBy(resultTrans);
-                return orginPnt.DistanceTo(Point3d.Origin);
+                return Point3d.Origin.TransformBy(resultTrans).DistanceTo(Point3d.Origin);
             }
         }
         /// <summary>
@@ -89,8 +85,7 @@ namespace SoldeVan.Model.Connections
             var worldMiddlePoint = Point3dExtension.GetMildePoint(Start.GetPosition(), End.GetPosition());
             var localMiddlePoint = worldMiddlePoint.TransformBy(blockMatrix.Inverse());
             var startMatrix = Start.GetTotalTransform();
-            var lineXVec = Vector3d.XAxis;
-            lineXVec = lineXVec.TransformBy(startMatrix);
+            var lineXVec = Vector3d.XAxis.TransformBy(startMatrix);
             var localVec = lineXVec.TransformBy(blockMatrix.Inverse());
             // GetAngleTo gives an unsigned angle from 0 to pi, so the sign is recovered from the Y
             // component below.
@@ -131,8 +126,7 @@ namespace SoldeVan.Model.Connections
             var thisXVec = Vector3d.XAxis.TransformBy(GetTotalTransform());
             // The angle is taken counterclockwise about Z, so a clockwise turn is one past pi.
             var angleBetwen = thisXVec.GetAngleTo(otherXVec, Vector3d.ZAxis);
-            var rotation = Matrix3d.Rotation(angleBetwen, Vector3d.ZAxis, GetPosition());
-            return rotation;
+            return Matrix3d.Rotation(angleBetwen, Vector3d.ZAxis, GetPosition());
         }
         private Matrix3d GetDisplacement(ConnectionLine otherConnectionLine, Point3d sourcePoint)
         {

@@ -47,8 +47,7 @@ namespace SoldeVan.Model.Connections
             var pointTrans = Point3d.Origin.TransformBy(otherMatrix3d);
             var vectCurrentOther = GetPosition().GetVectorTo(pointTrans);
             var matrixDis = Matrix3d.Displacement(vectCurrentOther);
-            var rotresult = matrixRotIn.PreMultiplyBy(matrixDis);
-            return rotresult;
+            return matrixRotIn.PreMultiplyBy(matrixDis);
         }
     }
 }
