@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SoldeVan.Tests
 {
-    /// <summary>The four slips mended in 35477ca; each test fails without its mend.</summary>
+    /// <summary>Command names, the non-block case, signed turns when snapping and the distance to a segment.</summary>
     public class SlipRulesTests
     {
         private static IEnumerable<string> CommandNames(MethodInfo method)

@@ -123,7 +123,7 @@ namespace SoldeVan.Model
                     points.Add(connPoint);
                 }
 
-                // When a group can't form a line the ConstructorLine throws and the group is
+                // When a group can't form a line the ConnectionLine constructor throws and the group is
                 // dropped without notice, so a block can end up with fewer lines than groups.
                 try
                 {
