@@ -106,12 +106,12 @@ namespace SoldeVan.AutocadManager
             if (!(tr.GetObject(idBlockRef, OpenMode.ForRead) is BlockReference br))
                 return res;
 
-            var ac = br.DynamicBlockReferencePropertyCollection;
+            var pc = br.DynamicBlockReferencePropertyCollection;
 
 
             // The returned properties are live objects tied to the reference and are only
             // meaningful while the transaction is open.
-            foreach (DynamicBlockReferenceProperty item in ac)
+            foreach (DynamicBlockReferenceProperty item in pc)
             {
                 res.Add(item);
             }
