@@ -123,8 +123,9 @@ namespace SoldeVan.Model
                     points.Add(connPoint);
                 }
 
-                // When a group can't form a line the ConnectionLine constructor throws and the group is
-                // dropped without notice, so a block can end up with fewer lines than groups.
+                // When a group can't form a line the ConnectionLine constructor throws and the
+                // group is dropped without notice, so a block can end up with fewer lines than
+                // groups.
                 try
                 {
                     ConnectionLine line = new ConnectionLine(nameGroup, points, this);
